@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using HexabodyVR.PlayerController;
 using TMPro;
 using Xunit;
 
@@ -61,32 +60,33 @@ public class JobTests : IDisposable
         Assert.Equal(-6, Game.Find("rig").transform.position.x);
     }
 
+    /// <summary>Steps 2 and 3 narrate; step 4 saves the flag and loads the maze.</summary>
+    void EscalateToTheMaze(string place, string second, string third, string last, string flag)
+    {
+        Offend(place);
+        Assert.Equal($"narrator plays {second}\n", Heard());
+        Offend(place);
+        Assert.Equal($"narrator plays {third}\n", Heard());
+        Offend(last);
+        Assert.Contains("scene 1 loads", Heard());
+        Assert.Equal((2, 1), (PlayerPrefs.GetInt("levelOn"), PlayerPrefs.GetInt(flag)));
+    }
+
     [Fact]
     public void WrongSortsEscalateToTheMazeAndSaveTheFlag()
     {
         Do("wait 4", "carry yellow1 redTower");
-        Assert.Contains("narrator plays sorter1", Heard());
-        Offend("sortWrongObject");
-        Assert.Contains("narrator plays sorter2", Heard());
-        Offend("sortWrongObject");
-        Assert.Contains("narrator plays sorter3", Heard());
-        Offend("sortWrongObject");
-        Assert.Contains("scene 1 loads", Heard());
-        Assert.Equal((2, 1, 0, 0), (PlayerPrefs.GetInt("levelOn"), PlayerPrefs.GetInt("hasWrongSort"), PlayerPrefs.GetInt("hasWrongFill"), PlayerPrefs.GetInt("hasWrongCount")));
+        Assert.Equal("narrator plays sorter1\n", Heard());
+        EscalateToTheMaze("sortWrongObject", "sorter2", "sorter3", "sortWrongObject", "hasWrongSort");
+        Assert.Equal((0, 0), (PlayerPrefs.GetInt("hasWrongFill"), PlayerPrefs.GetInt("hasWrongCount")));
     }
 
     [Fact]
     public void WrongFillsAndSpamEscalateToTheMaze()
     {
         Do("wait 4", "walk fillButton", "walk narrator", "walk fillButton");
-        Assert.Contains("narrator plays filler1", Heard());
-        Offend("fillSpam");
-        Assert.Contains("narrator plays fillerspam2", Heard());
-        Offend("fillSpam");
-        Assert.Contains("narrator plays filler3", Heard());
-        Offend("fillSpam");
-        Assert.Contains("scene 1 loads", Heard());
-        Assert.Equal(1, PlayerPrefs.GetInt("hasWrongFill"));
+        Assert.Equal("narrator plays filler1\n", Heard());
+        EscalateToTheMaze("fillSpam", "fillerspam2", "filler3", "fillSpam", "hasWrongFill");
     }
 
     [Fact]
@@ -96,14 +96,8 @@ public class JobTests : IDisposable
         if (Get<TextMeshPro>("trayText").text == "0")
             Do("carry yellow1 tray");
         Do("walk trayButton");
-        Assert.Contains("narrator plays counter1", Heard());
-        Offend("countSpam");
-        Assert.Contains("narrator plays counterspam2", Heard());
-        Offend("countSpam");
-        Assert.Contains("narrator plays counter3", Heard());
-        Offend("countWrongObject");
-        Assert.Contains("scene 1 loads", Heard());
-        Assert.Equal(1, PlayerPrefs.GetInt("hasWrongCount"));
+        Assert.Equal("narrator plays counter1\n", Heard());
+        EscalateToTheMaze("countSpam", "counterspam2", "counter3", "countWrongObject", "hasWrongCount");
     }
 
     [Fact]
