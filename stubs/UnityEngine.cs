@@ -23,7 +23,7 @@ namespace UnityEngine
 
     public struct Quaternion
     {
-        public float x, y, z, w;
+        public float w;
         public static Quaternion identity => new Quaternion { w = 1 };
     }
 
@@ -226,7 +226,7 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        public float length { get; }
+        internal readonly float length;
         public AudioClip(string name, float length) { this.name = name; this.length = length; }
     }
 
@@ -248,7 +248,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float time { get; internal set; }
+        internal static float time;
         public static float deltaTime { get; internal set; }
     }
 
