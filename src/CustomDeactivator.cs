@@ -6,6 +6,7 @@ public class CustomDeactivator : MonoBehaviour
     public UnityEvent Action;
     public bool StopOnActivate = true;
     private GameObject camera;
+    private bool activated;
 
     private void Awake()
     {
@@ -15,10 +16,13 @@ public class CustomDeactivator : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        if (camera.transform.position.y > 6.6f) {
+        // Destroy waits for the frame's end, so colliders entering in the same step find the flag set.
+        if (camera.transform.position.y > 6.6f && !activated) {
             Action.Invoke();
-            if (StopOnActivate)
+            if (StopOnActivate) {
+                activated = true;
                 Destroy(this);
+            }
         }
     }
 }

@@ -6,13 +6,18 @@ public class TriggerActivator : MonoBehaviour
 
     public UnityEvent Action;
     public bool StopOnActivate = true;
+    private bool activated;
 
     private void OnTriggerEnter(Collider other)
     {
+        // Destroy waits for the frame's end, so colliders entering in the same step find the flag set.
+        if(activated)
+            return;
         Action.Invoke();
         if(StopOnActivate)
         {
-            // Removes only this component, so the event fires once; the GameObject stays.
+            activated = true;
+            // Removes only this component; the GameObject stays.
             Destroy(this);
         }
     }

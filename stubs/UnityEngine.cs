@@ -38,7 +38,16 @@ namespace UnityEngine
         /// <summary>A destroyed object counts as false, as a missing one does.</summary>
         public static implicit operator bool(Object o) => o != null && !o.destroyed;
 
+        /// <summary>Within a frame the object goes at the frame's end, as in the engine; elsewhere at once.</summary>
         public static void Destroy(Object o)
+        {
+            if (Engine.ending != null)
+                Engine.ending.Add(o);
+            else
+                Remove(o);
+        }
+
+        internal static void Remove(Object o)
         {
             o.destroyed = true;
             if (o is GameObject go) {
@@ -284,6 +293,8 @@ namespace UnityEngine
         internal static readonly List<Routine> routines = new List<Routine>();
         static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
         static int frame;
+        /// <summary>What is destroyed during the frame, to go at its end.</summary>
+        internal static List<Object> ending;
 
         internal class Routine
         {
@@ -309,7 +320,7 @@ namespace UnityEngine
         /// <summary>A new run: no objects, no saved progress, time at zero.</summary>
         public static void Reset()
         {
-            objects.ToList().ForEach(Object.Destroy);
+            objects.ToList().ForEach(Object.Remove);
             routines.Clear();
             touching.Clear();
             PlayerPrefs.DeleteAll();
@@ -321,6 +332,7 @@ namespace UnityEngine
         /// <summary>One frame: Start and Update, then coroutines, then the triggers that began to overlap.</summary>
         public static void Step(float deltaTime)
         {
+            ending = new List<Object>();
             frame++;
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
@@ -345,6 +357,9 @@ namespace UnityEngine
                     if (b && c && t.gameObject.activeSelf)
                         b.Send("OnTriggerEnter", c);
             touching = now;
+            var gone = ending;
+            ending = null;
+            gone.ForEach(Object.Remove);
         }
     }
 }
@@ -377,7 +392,7 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(int sceneBuildIndex)
         {
-            Engine.objects.Where(o => !o.kept).ToList().ForEach(Object.Destroy);
+            Engine.objects.Where(o => !o.kept).ToList().ForEach(Object.Remove);
             active = sceneBuildIndex;
             Console.WriteLine($"scene {sceneBuildIndex} loads");
             Engine.BuildScene?.Invoke(sceneBuildIndex);

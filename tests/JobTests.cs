@@ -223,7 +223,10 @@ public class JobTests : IDisposable
         var hall2 = Get<TriggerActivator>("hall2");
         hall2.StopOnActivate = true;
         hall2.Action.AddListener(() => once++);
-        Do("wait 4", "walk hall1", "walk narrator", "walk hall1", "walk hall2", "walk narrator", "walk hall2");
+        Do("wait 4", "walk hall1", "walk narrator", "walk hall1");
+        // Two of the rig's colliders enter together, and a once-trigger still fires once.
+        Game.Find("rig").AddComponent<Collider>();
+        Do("walk hall2", "walk narrator", "walk hall2");
         Assert.Equal((2, 1), (every, once));
     }
 
@@ -234,6 +237,7 @@ public class JobTests : IDisposable
         int ledge = 0, floor = 0;
         Get<CustomDeactivator>("ledge").Action.AddListener(() => ledge++);
         Get<CustomDeactivator>("floor").Action.AddListener(() => floor++);
+        Game.Find("rig").AddComponent<Collider>();
         Do("walk floor");
         Assert.True(Game.Find("wall").activeSelf);
         Do("walk ledge", "walk wall", "walk ledge");
