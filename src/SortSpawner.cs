@@ -9,16 +9,16 @@ public class SortSpawner : MonoBehaviour
 {
     public List<GameObject> cubeTypes;
     [SerializeField] bool isEnd;
-    GameObject objectToSpawn;
+    GameObject holder;
 
     // Start is called before the first frame update
     void Start()
     {
         if(isEnd){
-            // End spawners share one holder created here, two levels up, so this transform needs a
-            // parent and a grandparent.
-            objectToSpawn = new GameObject("Gameobject");
-            objectToSpawn.transform.parent = transform.parent.parent;
+            // An end spawner's cubes share one holder created here, two levels up, so this transform
+            // needs a parent and a grandparent.
+            holder = new GameObject("Gameobject");
+            holder.transform.parent = transform.parent.parent;
         }
         Spawn();
     }
@@ -28,9 +28,9 @@ public class SortSpawner : MonoBehaviour
         if(isEnd){
             // Each axis gets a scale from 0.5 to 1.5. Cubes still under the holder are rescaled
             // too.
-            objectToSpawn.transform.localScale = new Vector3(UnityEngine.Random.Range(0.5f, 1.5f), UnityEngine.Random.Range(0.5f, 1.5f), UnityEngine.Random.Range(0.5f, 1.5f));
+            holder.transform.localScale = new Vector3(UnityEngine.Random.Range(0.5f, 1.5f), UnityEngine.Random.Range(0.5f, 1.5f), UnityEngine.Random.Range(0.5f, 1.5f));
             GameObject newObject = Instantiate(cubeTypes[randomIndex], transform.position, Quaternion.identity);
-            newObject.transform.parent = objectToSpawn.transform;
+            newObject.transform.parent = holder.transform;
             newObject.transform.position = transform.position;
         }else{
             Instantiate(cubeTypes[randomIndex], transform.position, Quaternion.identity);
