@@ -41,8 +41,8 @@ namespace UnityEngine
         /// <summary>Within a frame the object goes at the frame's end, as in the engine; elsewhere at once.</summary>
         public static void Destroy(Object o)
         {
-            if (Engine.ending != null)
-                Engine.ending.Add(o);
+            if (Engine.pendingDestroy != null)
+                Engine.pendingDestroy.Add(o);
             else
                 Remove(o);
         }
@@ -294,7 +294,7 @@ namespace UnityEngine
         static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
         static int frame;
         /// <summary>What is destroyed during the frame, to go at its end.</summary>
-        internal static List<Object> ending;
+        internal static List<Object> pendingDestroy;
 
         internal class Routine
         {
@@ -332,7 +332,7 @@ namespace UnityEngine
         /// <summary>One frame: Start and Update, then coroutines, then the triggers that began to overlap.</summary>
         public static void Step(float deltaTime)
         {
-            ending = new List<Object>();
+            pendingDestroy = new List<Object>();
             frame++;
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
@@ -357,8 +357,8 @@ namespace UnityEngine
                     if (b && c && t.gameObject.activeSelf)
                         b.Send("OnTriggerEnter", c);
             touching = now;
-            var gone = ending;
-            ending = null;
+            var gone = pendingDestroy;
+            pendingDestroy = null;
             gone.ForEach(Object.Remove);
         }
     }

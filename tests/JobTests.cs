@@ -11,7 +11,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// One test a job of shared/jobs.md, through the example's scenes and player actions, then the rules
+/// One test a job of the scripts, through the example's scenes and player actions, then the rules
 /// that the jobs rest on. Each test starts a new run in scene 0, where the 3 s intro plays first.
 /// </summary>
 public class JobTests : IDisposable
